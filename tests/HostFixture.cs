@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -86,6 +87,25 @@ public sealed class HostFixture : IDisposable
     public Task<JToken> Get(string path, string user = "jdoe") => Json(HttpMethod.Get, path, null, user);
 
     public Task<JToken> Post(string path, object body = null, string user = "jdoe") => Json(HttpMethod.Post, path, body ?? new { }, user);
+
+    /// <summary>Clicks a button of the test page with the text given in its result box; answers the box's text.</summary>
+    public static async Task<string> ClickOnTestPage(string button, string text = "")
+    {
+        using var client = NewClient();
+        string page = await client.GetStringAsync("WebForm1.aspx");
+        string Value(string name) => WebUtility.HtmlDecode(Regex.Match(page, $"name=\"{name}\"[^>]*value=\"([^\"]*)\"").Groups[1].Value);
+        var form = new Dictionary<string, string>
+        {
+            ["__VIEWSTATE"] = Value("__VIEWSTATE"), ["__EVENTVALIDATION"] = Value("__EVENTVALIDATION"),
+            ["activeTab"] = "", ["meResult"] = text, [button] = Value(button)
+        };
+        var response = await client.PostAsync("WebForm1.aspx", new FormUrlEncodedContent(form));
+        string answer = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, answer);
+        return WebUtility.HtmlDecode(Regex.Match(answer, "<textarea[^>]*>\\r?\\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
+    }
+
+    public static async Task<string> Protocol() => await ClickOnTestPage("btnProtokoll");
 
     public void Dispose()
     {

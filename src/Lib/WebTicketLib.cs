@@ -322,7 +322,6 @@ namespace WebTicketing.API.Lib
             Aktartid = typeId,
             Mitarbid = mitarbId,
             Beschreibung = description,
-            Plandatumzeit = DateTime.Now,
             Smzustandkode = AcsSettings.Settings.AcsRadixConfig.Servicemanagement.SMZustandNeu,
             Zustandstatus = Zustandstatusenum.InArbeit
         };

@@ -52,7 +52,7 @@ namespace ACS.Radix
             lock (_lock)
             {
                 Table<T>().Add(Copy(row));
-                Log("insert " + typeof(T).Name);
+                Log("insert " + typeof(T).Name + " " + JsonConvert.SerializeObject(row));
             }
         }
 
@@ -71,7 +71,7 @@ namespace ACS.Radix
                 {
                     table[index] = Copy(row);
                 }
-                Log((index < 0 ? "insert " : "update ") + typeof(T).Name);
+                Log((index < 0 ? "insert " : "update ") + typeof(T).Name + " " + JsonConvert.SerializeObject(row));
             }
         }
 
