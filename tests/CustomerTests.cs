@@ -30,6 +30,8 @@ public class CustomerTests(HostFixture host)
         Assert.Equal(new[] { "C3" }, Ids(await host.Get("api/contacts/K1/LA1")));
         Assert.Equal(new[] { "C1", "C3", "C4" }, Ids(await host.Get("api/contacts/K1")));
         Assert.Equal("Bruno", (string)(await host.Get("api/contact/C2"))["vorname"]);
+        await HostFixture.WithSetting("LieferadresseEmptyAsAddress", "True", "False", async () =>
+            Assert.Equal(new[] { "C1", "C4" }, Ids(await host.Get("api/contacts/K1"))));
     }
 
     [Fact]

@@ -88,8 +88,8 @@ public sealed class HostFixture : IDisposable
 
     public Task<JToken> Post(string path, object body = null, string user = "jdoe") => Json(HttpMethod.Post, path, body ?? new { }, user);
 
-    /// <summary>Clicks a button of the test page with the text given in its result box; answers the box's text.</summary>
-    public static async Task<string> ClickOnTestPage(string button, string text = "")
+    /// <summary>Clicks a button of the test page with the text given in its result box; answers the box's text (or the page it leads to).</summary>
+    public static async Task<string> ClickOnTestPage(string button, string text = "", bool wholeAnswer = false)
     {
         using var client = NewClient();
         string page = await client.GetStringAsync("WebForm1.aspx");
@@ -102,10 +102,35 @@ public sealed class HostFixture : IDisposable
         var response = await client.PostAsync("WebForm1.aspx", new FormUrlEncodedContent(form));
         string answer = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, answer);
-        return WebUtility.HtmlDecode(Regex.Match(answer, "<textarea[^>]*>\\r?\\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
+        return wholeAnswer ? answer : WebUtility.HtmlDecode(Regex.Match(answer, "<textarea[^>]*>\\r?\\n?(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
     }
 
     public static async Task<string> Protocol() => await ClickOnTestPage("btnProtokoll");
+
+    /// <summary>Saves a setting of WebTicketingConfig in the settings editor; answers the editor's page.</summary>
+    public static async Task<string> SaveSetting(string name, string value)
+    {
+        using var client = NewClient();
+        var response = await client.PostAsync("Configuration/EditConfig.aspx?cfgType=configtreedb",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["WebTicketingConfig:" + name] = value }));
+        string page = await response.Content.ReadAsStringAsync();
+        Assert.Contains("Configuration saved.", page);
+        return page;
+    }
+
+    /// <summary>Runs the check with the setting changed, then sets it back.</summary>
+    public static async Task WithSetting(string name, string value, string before, Func<Task> check)
+    {
+        await SaveSetting(name, value);
+        try
+        {
+            await check();
+        }
+        finally
+        {
+            await SaveSetting(name, before);
+        }
+    }
 
     public void Dispose()
     {

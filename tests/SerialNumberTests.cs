@@ -25,6 +25,19 @@ public class SerialNumberTests(HostFixture host)
     }
 
     [Fact]
+    public async Task EmptyAddressMeansTheCustomersOwnWhenSet()
+    {
+        const string path = "api/search/serialnumbers?customerId=K1&kZusAdrId=&searchTerm=";
+        Assert.Contains("SN2", Ids(await host.Get(path)));
+        await HostFixture.WithSetting("LieferadresseEmptyAsAddress", "True", "False", async () =>
+        {
+            var ids = Ids(await host.Get(path));
+            Assert.Contains("SN1", ids);
+            Assert.DoesNotContain("SN2", ids);
+        });
+    }
+
+    [Fact]
     public async Task ArticleListDetailSerialNumbersAndPrices()
     {
         Assert.Equal(new[] { "PUMP-100" }, ((JArray)await host.Get("api/search/articlelist/pumpe")).Select(a => (string)a["artkode"]));
@@ -103,4 +116,6 @@ public class SerialNumberTests(HostFixture host)
         Assert.Equal(901.0, (double)counter["stand"]);
         Assert.Equal(2, ((JArray)counter["zaehlerstaende"]).Count);
     }
+
+    private static string[] Ids(JToken list) => list.Select(s => (string)s["snid"]).OrderBy(id => id).ToArray();
 }

@@ -22,6 +22,18 @@ public class SparePartTests(HostFixture host)
     }
 
     [Fact]
+    public async Task SettingsShowPartsOutOfStockAndSkipTheSparePartFlag()
+    {
+        const string path = "api/ticket/serialNumbers/T1/1/false/de";
+        await HostFixture.WithSetting("ShowUnavailableSparePartItems", "True", "False", async () =>
+        {
+            Assert.Equal(new[] { "FILT-5", "MOTOR-7", "SEAL-20" }, ((JArray)await host.Get(path)).Select(p => (string)p["artkode"]));
+            await HostFixture.WithSetting("KeineAbfrageErsatzteilZuArtikelstamm", "1", "0", async () =>
+                Assert.Equal(5, ((JArray)await host.Get(path)).Count));
+        });
+    }
+
+    [Fact]
     public async Task BookableSparePartsOfTheDepotGiven()
     {
         var parts = (JArray)await host.Get("api/ticket/serialNumbersByDepot/D2/T1/1/false/de");

@@ -41,6 +41,16 @@ public class TicketTests(HostFixture host)
     }
 
     [Fact]
+    public async Task SerialNumberTicketsDatedByLastActivityTimeWhenSet()
+    {
+        const string setting = "ShowSerialNumberHistoricalTicketsClosingDate";
+        DateTime Date(JToken list) => (DateTime)list.Single(t => (string)t["id"] == "T4")["datum"];
+        Assert.Equal(DateTime.MinValue, Date(await host.Get("api/serialnumber/SN1/ticketlist?language=de")));
+        await HostFixture.WithSetting(setting, "True", "False", async () =>
+            Assert.Equal(new DateTime(2026, 10, 5, 11, 0, 0), Date(await host.Get("api/serialnumber/SN1/ticketlist?language=de"))));
+    }
+
+    [Fact]
     public async Task TicketDetailWithActivitiesAndLastActivityDate()
     {
         var ticket = await host.Get("api/ticket/T1?lang=de");

@@ -30,8 +30,10 @@ namespace WebTicketing.API.Controllers
 
         [HttpPost]
         [Route("api/infobox/{infoboxType}/{id}")]
-        public IHttpActionResult UploadFile(HttpPostedFileBase file)
+        public IHttpActionResult UploadFile(int infoboxType, string id)
         {
+            var file = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request.Files[0];
+            _infoboxRepo.UploadFile(User.Identity.Name, (Infoboxtyp)infoboxType, id, 0, file);
             return Ok();
         }
 
@@ -39,7 +41,7 @@ namespace WebTicketing.API.Controllers
         [Route("api/infobox/download/{documentId}")]
         public HttpResponseMessage DownloadFile(string documentId)
         {
-            var uri = Url.Content("~/Handlers/Infobox.ashx") + $"?art=read&download=true&fileId={documentId}";
+            var uri = new Uri(Request.RequestUri, Url.Content("~/Handlers/Infobox.ashx")) + $"?art=read&download=true&fileId={documentId}";
 
             WebRequest fileRequest = WebRequest.Create(uri);
             fileRequest.Method = "GET";

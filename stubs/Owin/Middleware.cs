@@ -220,6 +220,8 @@ namespace Owin
                         request.Content.Headers.TryAddWithoutValidation(name, values);
                     }
                 }
+                // As on the SystemWeb host, the ASP.NET context is at hand (a posted file, say).
+                request.Properties["MS_HttpContext"] = ((OwinContext)context).HttpContext;
                 var principal = context.User ?? new ClaimsPrincipal(new ClaimsIdentity());
                 Thread.CurrentPrincipal = principal;
                 request.SetRequestContext(new HttpRequestContext

@@ -41,10 +41,12 @@ namespace Microsoft.Owin
     {
         public OwinContext(HttpContextBase http)
         {
+            HttpContext = http;
             Request = new OwinRequest(http.Request);
             Response = new OwinResponse();
         }
 
+        public HttpContextBase HttpContext { get; }
         public OwinRequest Request { get; }
         public OwinResponse Response { get; }
         public ClaimsPrincipal User { get; set; }

@@ -517,6 +517,7 @@ namespace ACS.Radix.Interface
         public string ID { get; set; }
         public Infoboxtyp Typ { get; set; }
         public string Bezugid { get; set; }
+        public int Verzeichnis { get; set; }
         public string Dateiname { get; set; }
         public int Groesse { get; set; }
         public DateTime Datum { get; set; }

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="IM.Lib.Configuration.Web.ConfigHandler" %>

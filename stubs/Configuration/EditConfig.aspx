@@ -1,0 +1,1 @@
+<%@ Page Language="C#" LinePragmas="false" Inherits="IM.Lib.Configuration.Web.EditConfigPage" %>
