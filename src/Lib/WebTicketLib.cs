@@ -292,27 +292,33 @@ namespace WebTicketing.API.Lib
         /// <summary>A new ticket in work with its classifications and a first activity for the user's employee.</summary>
         public static Ticket CreateTicket(TicketVM newTicket, Benutzer user)
         {
-            var ticket = new Ticket
+            string ticketId = InsertTicket(new Ticket
             {
-                ID = Db.NewId(),
-                Kode = "TCK" + (Db.Query<Ticket>().Count + 1).ToString("D5"),
                 Kunid = newTicket.CustomerId,
                 Kontaktid = newTicket.ContactId,
                 Kzusadrid = newTicket.DestinationId,
                 Snid = newTicket.SerialNumberId,
                 Registerkode = newTicket.RegisterKode,
                 Beschreibung = newTicket.Description,
-                Technischebeschreibung = newTicket.TechnicalDescription,
-                Datumannahme = DateTime.Now,
-                Zustandstatus = Zustandstatusenum.InArbeit
-            };
-            Db.Insert(ticket);
-            Db.Insert(NewActivity(ticket.ID, newTicket.ActivityTypeId, user.Mitarbid, newTicket.Description));
+                Technischebeschreibung = newTicket.TechnicalDescription
+            }, newTicket.ActivityTypeId, user.Mitarbid, newTicket.Description);
             foreach (ClassificationVM classification in newTicket.Classifications ?? new List<ClassificationVM>())
             {
-                Db.Insert(new Ticketklassifizierung { ID = Db.NewId(), Tckid = ticket.ID, Kladefid = classification.Kladefid, Klaid = classification.Klaid });
+                Db.Insert(new Ticketklassifizierung { ID = Db.NewId(), Tckid = ticketId, Kladefid = classification.Kladefid, Klaid = classification.Klaid });
             }
-            return GetTicketDetail(ticket.ID, null, false);
+            return GetTicketDetail(ticketId, null, false);
+        }
+
+        /// <summary>Inserts the ticket, new and in work, with its first activity; answers its id.</summary>
+        private static string InsertTicket(Ticket ticket, string activityTypeId, string mitarbId, string activityDescription)
+        {
+            ticket.ID = Db.NewId();
+            ticket.Kode = "TCK" + (Db.Query<Ticket>().Count + 1).ToString("D5");
+            ticket.Datumannahme = DateTime.Now;
+            ticket.Zustandstatus = Zustandstatusenum.InArbeit;
+            Db.Insert(ticket);
+            Db.Insert(NewActivity(ticket.ID, activityTypeId, mitarbId, activityDescription));
+            return ticket.ID;
         }
 
         private static Aktivitaet NewActivity(string ticketId, string typeId, string mitarbId, string description) => new Aktivitaet
@@ -388,22 +394,16 @@ namespace WebTicketing.API.Lib
                 Db.Save(a => a.ID == activity.ID, activity);
                 if (activity.Zustandstatus == Zustandstatusenum.Kannfakturiert && !string.IsNullOrEmpty(activity.Mitarbidneuesticket))
                 {
-                    var followUp = new Ticket
+                    InsertTicket(new Ticket
                     {
-                        ID = Db.NewId(),
-                        Kode = "TCK" + (Db.Query<Ticket>().Count + 1).ToString("D5"),
                         Kunid = stored.Kunid,
                         Kontaktid = stored.Kontaktid,
                         Kzusadrid = stored.Kzusadrid,
                         Snid = stored.Snid,
                         Registerkode = stored.Registerkode,
                         Beschreibung = stored.Beschreibung,
-                        Technischebeschreibung = activity.Technischenotizneuesticket,
-                        Datumannahme = DateTime.Now,
-                        Zustandstatus = Zustandstatusenum.InArbeit
-                    };
-                    Db.Insert(followUp);
-                    Db.Insert(NewActivity(followUp.ID, activity.Aktartid, activity.Mitarbidneuesticket, activity.Technischenotizneuesticket));
+                        Technischebeschreibung = activity.Technischenotizneuesticket
+                    }, activity.Aktartid, activity.Mitarbidneuesticket, activity.Technischenotizneuesticket);
                 }
             }
             bool closing = (ticket.Aktivitaeten ?? new List<Aktivitaet>()).Any(a => a.Zustandstatus == Zustandstatusenum.Abschliessen);

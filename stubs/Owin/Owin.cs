@@ -152,8 +152,8 @@ namespace Microsoft.Owin.Host.SystemWeb
                 if (_pipeline == null)
                 {
                     var builder = new AppBuilder();
-                    Type startup = Type.GetType(ConfigurationManager.AppSettings["owin:appStartup"], false)
-                        ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(ConfigurationManager.AppSettings["owin:appStartup"])).First(t => t != null);
+                    string name = ConfigurationManager.AppSettings["owin:appStartup"];
+                    Type startup = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).First(t => t != null);
                     startup.GetMethod("Configuration").Invoke(Activator.CreateInstance(startup), new object[] { builder });
                     _pipeline = builder.Build();
                 }
