@@ -31,7 +31,7 @@ public class InfoboxTests(HostFixture host)
     {
         string activity = (string)(await host.Post("api/ticket", new { CustomerId = "K1", ActivityTypeId = "AA1", Description = "Unterschrift" }))["aktivitaeten"][0]["id"];
         byte[] first = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
-        byte[] second = { 0x89, 0x50, 0x4E, 0x47, 4, 5, 6, 7 };
+        byte[] second = Enumerable.Range(0, 7300).Select(i => (byte)(i * 31 % 251)).ToArray();
         await host.Post($"api/activity/{activity}/signature?base64={Uri.EscapeDataString(Convert.ToBase64String(first))}");
         await host.Post($"api/activity/{activity}/signature?base64={Uri.EscapeDataString("data:image/png;base64," + Convert.ToBase64String(second))}");
 
