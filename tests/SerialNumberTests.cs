@@ -61,7 +61,7 @@ public class SerialNumberTests(HostFixture host)
     [Fact]
     public async Task AdditionalFieldsOfASerialNumber()
     {
-        Assert.Equal(2, ((JArray)await host.Get("api/serialno/SN3additionaldef")).Count);
+        Assert.Equal(2, ((JArray)await host.Get("api/serialno/SN3/additionaldef")).Count);
         Assert.Equal(new[] { "Heizung", "Kühlung" }, ((JArray)await host.Get("api/serialno/additionalvalues/ZF1")).Select(v => (string)v["wert"]));
         await host.Post("api/serialno/SN3/additional", new[] { new { Zusatzfelderdefinition = new { ZusFeldDefId = "ZF2" }, Wert = "Labor" } });
         Assert.Equal("Labor", (string)((JArray)await host.Get("api/serialno/SN3/additional")).Single()["wert"]);

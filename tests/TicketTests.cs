@@ -1,3 +1,4 @@
+using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -16,6 +17,7 @@ public class TicketTests(HostFixture host)
         var planless = list.Single(t => (string)t["kode"] == "TCK00002");
         Assert.Equal("", (string)planless["plandatumzeit"]);
         Assert.Equal("14.12.2026 10:00", (string)list.Single(t => (string)t["kode"] == "TCK00003")["plandatumzeit"]);
+        Assert.Equal(HttpStatusCode.Forbidden, (await host.Send(HttpMethod.Get, "api/ticketlist?userName=mmuster", null)).StatusCode);
     }
 
     [Fact]
@@ -25,7 +27,7 @@ public class TicketTests(HostFixture host)
         Assert.True(plan.IndexOf("A4") < plan.IndexOf("A1"));
         Assert.DoesNotContain("A3", plan);
         Assert.True((bool)await host.Get("api/ticketlist/plan/canset/activity?userName=jdoe"));
-        Assert.False((bool)await host.Get("api/ticketlist/plan/canset/activity?userName=mmuster"));
+        Assert.False((bool)await host.Get("api/ticketlist/plan/canset/activity?userName=mmuster", "mmuster"));
     }
 
     [Fact]

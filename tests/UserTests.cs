@@ -1,3 +1,4 @@
+using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -11,13 +12,17 @@ public class UserTests(HostFixture host)
     {
         Assert.Equal("M1", (string)(await host.Get("api/user/JDoe/getuser"))["mitarbid"]);
         Assert.Equal("Jane", (string)(await host.Get("api/user/jdoe/mitarbeiter"))["vorname"]);
-        Assert.Equal("M2", (string)await host.Get("api/user/MMUSTER/mitarbeiterid"));
+        Assert.Equal("M2", (string)await host.Get("api/user/MMUSTER/mitarbeiterid", "mmuster"));
         Assert.Equal("Service Partner AG", (string)(await host.Get("api/user/jdoe/company"))["name"]);
+        Assert.Equal(HttpStatusCode.Forbidden, (await host.Send(HttpMethod.Get, "api/user/mmuster/getuser", null)).StatusCode);
     }
 
     [Fact]
     public async Task TravelTimeStartsAndStops()
     {
+        var byAnother = await host.Send(HttpMethod.Post, "api/user/startdrivingtime", new { UserName = "mmuster", StartStopTravelDateString = "2026-12-14 06:00" });
+        Assert.Equal(HttpStatusCode.Forbidden, byAnother.StatusCode);
+        Assert.Equal(JTokenType.Null, (await host.Get("api/user/mmuster/opendrivingtime", "mmuster")).Type);
         await host.Post("api/user/startdrivingtime", new { UserName = "mmuster", StartStopTravelDateString = "2026-12-14 07:00" }, "mmuster");
         var open = await host.Get("api/user/mmuster/opendrivingtime", "mmuster");
         Assert.True((bool)open["fahrzeit"]);
@@ -48,9 +53,9 @@ public class UserTests(HostFixture host)
     public async Task RightsAndAccessLevelComeFromTheUser()
     {
         Assert.True((bool)await host.Get("api/user/jdoe/canEditTimes"));
-        Assert.False((bool)await host.Get("api/user/mmuster/canEditTimes"));
+        Assert.False((bool)await host.Get("api/user/mmuster/canEditTimes", "mmuster"));
         Assert.False((bool)await host.Get("api/user/jdoe/canEditContactAndAddress"));
-        Assert.True((bool)await host.Get("api/user/mmuster/canEditContactAndAddress"));
+        Assert.True((bool)await host.Get("api/user/mmuster/canEditContactAndAddress", "mmuster"));
         Assert.Equal(2m, (decimal)await host.Get("api/user/jdoe/accesslevel"));
     }
 

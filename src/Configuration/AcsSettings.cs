@@ -4,7 +4,7 @@ namespace WebTicketing.API.Configuration
 {
     public class AcsSettings
     {
-        private static AcsSettings _settings;
+        private static volatile AcsSettings _settings;
         private WebTicketingConfig _webTicketingConfig;
         private ACS.Radix.ACSRadixConfig _acsRadixConfig;
 
@@ -30,9 +30,10 @@ namespace WebTicketing.API.Configuration
             {
                 if (_settings == null)
                 {
-                    _settings = new AcsSettings();
-                    _settings._webTicketingConfig = IMConfigurationManager.Get<WebTicketingConfig>();
-                    _settings._acsRadixConfig = IMConfigurationManager.Get<ACS.Radix.ACSRadixConfig>();
+                    var settings = new AcsSettings();
+                    settings._webTicketingConfig = IMConfigurationManager.Get<WebTicketingConfig>();
+                    settings._acsRadixConfig = IMConfigurationManager.Get<ACS.Radix.ACSRadixConfig>();
+                    _settings = settings;
                 }
 
                 return _settings;

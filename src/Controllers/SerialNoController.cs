@@ -22,7 +22,7 @@ namespace WebTicketing.API.Controllers
         }
 
         [HttpGet]
-        [Route("api/serialno/{id}additionaldef")]
+        [Route("api/serialno/{id}/additionaldef")]
         public IHttpActionResult GetAdditionalFieldDefinitions(string id)
         {
             List<Zusatzfelderdefinition> additionalFields = WebTicketLib.GetSerialNumberAdditionalFieldDefinitions(id);

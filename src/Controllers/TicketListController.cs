@@ -5,10 +5,12 @@ using System.Web.Http;
 using ACS.Radix.Interface;
 using WebTicketing.API.Configuration;
 using WebTicketing.API.Lib;
+using WebTicketing.API.Providers;
 
 namespace WebTicketing.API.Controllers
 {
     [Authorize]
+    [SignedInUser]
     public class TicketListController : ApiController
     {
         [Route("api/ticketlist")]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
@@ -8,10 +9,12 @@ using ACS.Radix.Interface;
 using System.Web.Http.Description;
 using WebTicketing.API.Models;
 using WebTicketing.API.Lib;
+using WebTicketing.API.Providers;
 
 namespace WebTicketing.API.Controllers
 {
     [Authorize]
+    [SignedInUser]
     public class UserController : ApiController
     {
         [HttpGet()]
@@ -37,6 +40,11 @@ namespace WebTicketing.API.Controllers
         public IHttpActionResult GetMitarbeiterId(string userName)
         {
             Mitarbeiter user = WebTicketLib.GetMitarbeiterForUsername(userName);
+
+            if (user == null)
+            {
+                return NotFound();
+            }
 
             return Ok(user.ID);
         }
@@ -65,7 +73,7 @@ namespace WebTicketing.API.Controllers
 
             if (mitarbeiter == null)
             {
-                return null;
+                return NotFound();
             }
 
             Zeit openDrivingTime = WebTicketLib.GetOffeneFahrzeit(mitarbeiter);
@@ -85,12 +93,17 @@ namespace WebTicketing.API.Controllers
         [Route("api/user/startdrivingtime")]
         public IHttpActionResult StartDrivingTime(StartStopTravelTimeModel input)
         {
+            if (!SignedInUserAttribute.IsSignedInUser(User, input.UserName))
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
+
             Mitarbeiter mitarbeiter = WebTicketLib.GetMitarbeiterForUsername(input.UserName);
             DateTime start = DateTime.Parse(input.StartStopTravelDateString);
 
             if (mitarbeiter == null)
             {
-                return null;
+                return NotFound();
             }
 
             WebTicketLib.StartFahrzeit(mitarbeiter, start);
@@ -102,12 +115,17 @@ namespace WebTicketing.API.Controllers
         [Route("api/user/stopdrivingtime")]
         public IHttpActionResult StopDrivingTime(StartStopTravelTimeModel input)
         {
+            if (!SignedInUserAttribute.IsSignedInUser(User, input.UserName))
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
+
             DateTime stop = DateTime.Parse(input.StartStopTravelDateString);
             Mitarbeiter mitarbeiter = WebTicketLib.GetMitarbeiterForUsername(input.UserName);
 
             if (mitarbeiter == null)
             {
-                return null;
+                return NotFound();
             }
 
             WebTicketLib.StopFahrzeit(mitarbeiter, stop);
