@@ -46,24 +46,33 @@ namespace WebTicketing.API.Controllers
             WebRequest fileRequest = WebRequest.Create(uri);
             fileRequest.Method = "GET";
 
-            var fileResponse = (HttpWebResponse)fileRequest.GetResponse();
+            HttpWebResponse fileResponse = null;
+            try
+            {
+                fileResponse = (HttpWebResponse)fileRequest.GetResponse();
 
-            var filename = fileResponse.Headers["filename"];
+                var filename = fileResponse.Headers["filename"];
 
-            var contentLength = Int32.Parse(fileResponse.Headers["content-length"]);
+                var contentLength = Int32.Parse(fileResponse.Headers["content-length"]);
 
-            HttpResponseMessage returnResp = new HttpResponseMessage(HttpStatusCode.OK);
+                HttpResponseMessage returnResp = new HttpResponseMessage(HttpStatusCode.OK);
 
-            var stream = fileResponse.GetResponseStream();
+                var stream = fileResponse.GetResponseStream();
 
-            returnResp.Content = new StreamContent(stream);
-            returnResp.Content.Headers.Add("x-filename", filename);
-            returnResp.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment");
-            returnResp.Content.Headers.ContentDisposition.FileName = filename;
-            returnResp.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            returnResp.Content.Headers.ContentLength = contentLength;
+                returnResp.Content = new StreamContent(stream);
+                returnResp.Content.Headers.Add("x-filename", filename);
+                returnResp.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment");
+                returnResp.Content.Headers.ContentDisposition.FileName = filename;
+                returnResp.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                returnResp.Content.Headers.ContentLength = contentLength;
 
-            return returnResp;
+                return returnResp;
+            }
+            catch (Exception ex)
+            {
+                (fileResponse ?? (ex as WebException)?.Response)?.Dispose();
+                throw;
+            }
         }
     }
 }
