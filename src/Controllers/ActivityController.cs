@@ -73,7 +73,7 @@ namespace WebTicketing.API.Controllers
 		public IHttpActionResult CloseMultiple(List<ActivityClosingVm> items)
 		{
 			Benutzer u = WebTicketLib.GetUser(User.Identity.Name);
-			var mitarbId = items.FirstOrDefault()?.StatusType;
+			var statusType = items.FirstOrDefault()?.StatusType;
 			UserContext uc = new UserContext() { UserCode = u.Kode, UserID = u.ID };
 
 			var tickets = new List<Ticket>();
@@ -86,7 +86,7 @@ namespace WebTicketing.API.Controllers
 				{
 					var item = items.First(p => p.ActivityId == act.ID);
 					//neue Aktivität abschliessen status nach einlesen
-					switch (mitarbId)
+					switch (statusType)
 					{
 						case "CLOSE":
 							act.Zustandstatus = Zustandstatusenum.Abschliessen;

@@ -22,8 +22,8 @@ namespace WebTicketing.API.Controllers
         [Route("api/article/{id}/infobox")]
         public IHttpActionResult GetInfobox(string userName, string language, string id)
         {
-            var article = WebTicketLib.GetInfoboxList(userName, Infoboxtyp.Artikel, id);
-            return Ok(article);
+            var infoboxFiles = WebTicketLib.GetInfoboxList(userName, Infoboxtyp.Artikel, id);
+            return Ok(infoboxFiles);
         }
 
         [HttpGet]

@@ -13,9 +13,9 @@ namespace WebTicketing.API.Controllers
         [Route("api/serialnumber/{id}/maintenances")]
         public IHttpActionResult Get(string id, string language)
         {
-            List<SeriennummerWartung> contracts = WebTicketLib.GetSeriennummerWartungsList(id, language);
+            List<SeriennummerWartung> maintenances = WebTicketLib.GetSeriennummerWartungsList(id, language);
 
-            return Ok(contracts);
+            return Ok(maintenances);
         }
     }
 }

@@ -78,9 +78,9 @@ namespace WebTicketing.API.Controllers
         [Route("api/serialno/{id}/getum/{lang}")]
         public IHttpActionResult GetUnitOfMesurment(string id, string lang)
         {
-            Masseinheiten addValues = WebTicketLib.GetUnitOfMesurment(id, lang);
+            Masseinheiten unitOfMeasurement = WebTicketLib.GetUnitOfMesurment(id, lang);
 
-            return Ok(addValues);
+            return Ok(unitOfMeasurement);
         }
 
 
