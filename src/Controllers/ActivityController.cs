@@ -183,7 +183,7 @@ namespace WebTicketing.API.Controllers
 		[Route("api/activity/{id}/signature")]
 		public IHttpActionResult SaveSignature(string id, string base64)
 		{
-			var request = (HttpWebRequest)WebRequest.Create(new Uri(Request.RequestUri, "/handlers/GrafikCreate.ashx?aktid=" + id));
+			var request = WebRequest.Create(new Uri(Request.RequestUri, "/handlers/GrafikCreate.ashx?aktid=" + id));
 			request.Method = "POST";
 			using (var writer = new System.IO.StreamWriter(request.GetRequestStream())) writer.Write(base64);
 			request.GetResponse().Dispose();

@@ -18,9 +18,8 @@ namespace WebTicketing.API.Controllers
 		{
 			Benutzer u = WebTicketLib.GetUser(User.Identity.Name);
 			Mitarbeiter m = WebTicketLib.GetMitarbeiterForUsername(User.Identity.Name);
-			List<Mitarbeiter> allcollaborators = new List<Mitarbeiter>();
 			UserContext uc = new UserContext() { UserCode = u.Kode, UserID = u.ID };
-			allcollaborators = WebTicketLib.GetCollaboratorsForTeam(teamId, uc);
+			List<Mitarbeiter> allcollaborators = WebTicketLib.GetCollaboratorsForTeam(teamId, uc);
 			allcollaborators.Add(m);
 			return Ok(allcollaborators.Distinct(new CollaboratorComparer()).ToList());
 		}
@@ -29,8 +28,7 @@ namespace WebTicketing.API.Controllers
         [Route("api/collaborators/getlist")]
         public IHttpActionResult GetList()
         {
-            List<Mitarbeiter> allcollaborators = new List<Mitarbeiter>();
-            allcollaborators = WebTicketLib.GetMitarbeiterlist();
+            List<Mitarbeiter> allcollaborators = WebTicketLib.GetMitarbeiterlist();
 			if (allcollaborators == null)
 			{
 				return NotFound();

@@ -19,7 +19,7 @@ namespace WebTicketing.API.Controllers
         [Route("api/contacts/{customerId}/{addressId?}")]
         public IHttpActionResult Get(string customerId, string addressId = null)
         {
-            List<Kontakt> contacts = new List<Kontakt>();
+            List<Kontakt> contacts;
             var config = AcsSettings.Settings.WebTicketingConfig;
 
             if (addressId == "IGNORE") //Special handler for warehouse list. In this case we need all contacts for the entire customer

@@ -46,10 +46,10 @@ namespace WebTicketing.API.Controllers
             WebRequest fileRequest = WebRequest.Create(uri);
             fileRequest.Method = "GET";
 
-            HttpWebResponse fileResponse = null;
+            WebResponse fileResponse = null;
             try
             {
-                fileResponse = (HttpWebResponse)fileRequest.GetResponse();
+                fileResponse = fileRequest.GetResponse();
 
                 var filename = fileResponse.Headers["filename"];
 
